@@ -709,7 +709,8 @@ namespace EgSDB
 
 			CloseFile(CloseFileFactor.ExitContainer); // ファイルを閉じる
 			m_EgApi.EgFinalize();
-			// Process Exit
+			// Process Exit; the finalizer must not run ExitEdge a second time while it exits.
+			GC.SuppressFinalize(this);
 			Environment.Exit(0);
 			return 0;
 		}
