@@ -125,8 +125,9 @@ namespace RTedge
 				string srSender = "";
 				int inMsgNo = 0;
 				byte[] byData = null;
-				if (m_clStore.Receive(EGFW.ServiceMboxName, ref srSender, ref inMsgNo, ref byData, 100) != 0 || m_stConfig.mInstMessFunc == null)
+				if (m_clStore.Receive(EGFW.ServiceMboxName, ref srSender, ref inMsgNo, ref byData, 0) != 0 || m_stConfig.mInstMessFunc == null)
 				{
+					Thread.Sleep(10);
 					continue;
 				}
 				try

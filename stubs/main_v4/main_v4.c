@@ -260,7 +260,8 @@ static struct timespec deadline_of(uint32_t ms)
 }
 
 #define LOCK() pthread_mutex_lock(&g_lock)
-#define UNLOCK_RETURN(v) do { pthread_mutex_unlock(&g_lock); return (v); } while (0)
+/* Gives v, worked out while the lock is still held. */
+#define UNLOCK_RETURN(v) do { __typeof__(v) result_ = (v); pthread_mutex_unlock(&g_lock); return result_; } while (0)
 
 /* Locations and the node */
 

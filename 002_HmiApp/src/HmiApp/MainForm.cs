@@ -44,7 +44,7 @@ namespace HmiApp
             EgTEMP = new EdgeCode.edgeCode();
             // Set before InitService so a close message (101) that arrives during or after
             // connecting closes the window instead of killing the service directly.
-            EgTEMP.mInstMainClose = new EdgeCode.edgeCode.CallbackMainClose(Stop);
+            EgTEMP.mInstMainClose = new EdgeCode.edgeCode.CallbackMainClose(MainClose);
             EgTEMP.InitService();
             // The cycle comes from GetProperty inside InitService, 100 by default; the cast
             // assumes it fits in an int and is above zero, since Timer rejects zero.
@@ -104,8 +104,16 @@ namespace HmiApp
             }
         }
         /// <summary>
-        /// Invoked through mInstMainClose as well as from FormClosed, so it may run twice;
-        /// KillService is not guarded against a second call.
+        /// Invoked through mInstMainClose when the close message (101) arrives. It comes on the
+        /// server's thread, so the close is handed to the window's thread; FormClosed then runs
+        /// Stop().
+        /// </summary>
+        public void MainClose()
+        {
+            BeginInvoke(new MethodInvoker(Close));
+        }
+        /// <summary>
+        /// Invoked from FormClosed, however the window is closed.
         /// </summary>
         public void Stop()
         {
@@ -207,21 +215,21 @@ namespace HmiApp
 
                 // SW0 control
                 rdoSwitch_0.Text = (rdoSwitch_0.Checked) ? "ON" : "OFF";
-                // Only the OFF colour is reset here; the ON colour comes from CheckedBackColor set
-                // in the constructor.
-                if (false == rdoSwitch_0.Checked) rdoSwitch_0.BackColor = colSwitchOff;
+                // The ON colour is set as BackColor too: CheckedBackColor alone is not drawn for a
+                // RadioButton under Mono.
+                rdoSwitch_0.BackColor = (rdoSwitch_0.Checked) ? colSwitchOn : colSwitchOff;
 
                 // SW1 control
                 rdoSwitch_1.Text = (rdoSwitch_1.Checked) ? "ON" : "OFF";
-                if (false == rdoSwitch_1.Checked) rdoSwitch_1.BackColor = colSwitchOff;
+                rdoSwitch_1.BackColor = (rdoSwitch_1.Checked) ? colSwitchOn : colSwitchOff;
 
                 // LED0 control
                 rdoLight_0.Text = (rdoLight_0.Checked) ? "ON" : "OFF";
-                if (false == rdoLight_0.Checked) rdoLight_0.BackColor = colLEDOff;
+                rdoLight_0.BackColor = (rdoLight_0.Checked) ? colLEDOn : colLEDOff;
 
                 // LED1 control
                 rdoLight_1.Text = (rdoLight_1.Checked) ? "ON" : "OFF";
-                if (false == rdoLight_1.Checked) rdoLight_1.BackColor = colLEDOff;
+                rdoLight_1.BackColor = (rdoLight_1.Checked) ? colLEDOn : colLEDOff;
 
                 #region 状態管理 - System status
                 // Also bumps the heartbeat counter, so the server sees the service alive only
