@@ -57,7 +57,7 @@ sealed class EdgeHome : IDisposable
 	public string[] Messages(string srMbox)
 	{
 		string srDir = Path.Combine(Home, "mbox", srMbox);
-		return Directory.Exists(srDir) ? Directory.GetFiles(srDir) : new string[0];
+		return Directory.Exists(srDir) ? Directory.GetFiles(srDir).Where(f => !Path.GetFileName(f).StartsWith(".")).ToArray() : new string[0];
 	}
 
 	public string[] SdbFiles()

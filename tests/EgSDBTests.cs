@@ -84,6 +84,8 @@ public class EgSDBTests
 			WaitAddPointer(clEdge, LayoutEnd + RecordSize);
 			Stop(clEdge, clProcess);
 
+			// The restart reads AddPointer back from the file, not from the tag
+			clEdge.SetTag(Pfx + "AddPointer", 7, 0u);
 			clEdge.StartEgSDB();
 			WaitAddPointer(clEdge, LayoutEnd + RecordSize);
 			Assert.Single(clEdge.SdbFiles());

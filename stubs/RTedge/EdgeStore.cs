@@ -18,6 +18,7 @@ namespace egapiWrap
 	{
 		// Tag types by type code: 1 bool, 3 byte, 6 Int32, 7 UInt32, 8 Int64, 11 double.
 		private static readonly Type[] m_arTypes = { null, typeof(bool), null, typeof(byte), null, null, typeof(Int32), typeof(UInt32), typeof(Int64), null, null, typeof(double) };
+		private static readonly object m_obSendLock = new object();
 		private static long m_loLastOrder;
 		private readonly string m_srHome;
 
@@ -106,7 +107,7 @@ namespace egapiWrap
 			Directory.CreateDirectory(srDir);
 			string srTemp = Path.Combine(srDir, "." + Guid.NewGuid().ToString("N"));
 			File.WriteAllBytes(srTemp, byData ?? new byte[0]);
-			lock (m_arTypes)
+			lock (m_obSendLock)
 			{
 				// Nanoseconds since 1970, as `date +%s%N` gives them in a shell.
 				long loOrder = Math.Max((DateTime.UtcNow - new DateTime(1970, 1, 1)).Ticks * 100, m_loLastOrder + 1);
