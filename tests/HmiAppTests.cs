@@ -74,19 +74,23 @@ public class HmiAppTests
 		}
 	}
 
+	private static int Interval(Screen clScreen)
+	{
+		Timer clTimer = (Timer)typeof(MainForm).GetField("timUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clScreen.Form);
+		return clScreen.On(() => clTimer.Interval);
+	}
+
 	[Fact]
 	public void StartReadsCycleAndTakesTheTagNamesFromTheServiceLists()
 	{
 		using (Screen clScreen = new Screen(e => e.SetTag(Pfx + "Cycle", 7, 250u)))
 		{
-			Timer clTimer = (Timer)typeof(MainForm).GetField("timUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clScreen.Form);
-			Assert.Equal(250, clScreen.On(() => clTimer.Interval));
+			Assert.Equal(250, Interval(clScreen));
 			Assert.True(EdgeHome.WaitFor(() => Equals(clScreen.Edge.Tag(Pfx + "Status"), true)));
 		}
 		using (Screen clScreen = new Screen(e => File.Delete(Path.Combine(e.Home, "tags", Pfx + "Cycle"))))
 		{
-			Timer clTimer = (Timer)typeof(MainForm).GetField("timUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(clScreen.Form);
-			Assert.Equal(100, clScreen.On(() => clTimer.Interval));
+			Assert.Equal(100, Interval(clScreen));
 		}
 	}
 

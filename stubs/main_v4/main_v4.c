@@ -136,6 +136,15 @@ static int is_location(int h)
 	return h == LOCATION || h == 0;
 }
 
+/* 1 for the location, else 0 with E_LOCATION set. */
+static int located(const char *function, int h)
+{
+	if (is_location(h))
+		return 1;
+	fail(function, E_LOCATION);
+	return 0;
+}
+
 /* The object of a handle, of the given type unless type is 0; NULL with the error set. */
 static object_t *find(const char *function, int h, short type)
 {
@@ -272,9 +281,7 @@ int ntxGetFirstLocation(void)
 
 int ntxGetNextLocation(int hLoc)
 {
-	if (!is_location(hLoc))
-		fail("ntxGetNextLocation", E_LOCATION);
-	else
+	if (located("ntxGetNextLocation", hLoc))
 		fail("ntxGetNextLocation", E_EXIST);
 	return -1;
 }
@@ -300,18 +307,14 @@ int ntxGetLocationByName(const char *name)
 
 const char *ntxGetNameOfLocation(int hLocation)
 {
-	if (!is_location(hLocation)) {
-		fail("ntxGetNameOfLocation", E_LOCATION);
-		return NULL;
-	}
-	return location_name();
+	return located("ntxGetNameOfLocation", hLocation) ? location_name() : NULL;
 }
 
 short ntxStartLocalRtNode(int hLoc)
 {
 	LOCK();
-	if (!is_location(hLoc))
-		UNLOCK_RETURN(fail("ntxStartLocalRtNode", E_LOCATION));
+	if (!located("ntxStartLocalRtNode", hLoc))
+		UNLOCK_RETURN(g_last_error);
 	if (g_node_running)
 		UNLOCK_RETURN(fail("ntxStartLocalRtNode", E_STATE));
 	g_node_running = 1;
@@ -322,8 +325,8 @@ short ntxStartLocalRtNode(int hLoc)
 short ntxStopLocalRtNode(int hLoc)
 {
 	LOCK();
-	if (!is_location(hLoc))
-		UNLOCK_RETURN(fail("ntxStopLocalRtNode", E_LOCATION));
+	if (!located("ntxStopLocalRtNode", hLoc))
+		UNLOCK_RETURN(g_last_error);
 	if (!g_node_running)
 		UNLOCK_RETURN(fail("ntxStopLocalRtNode", E_STATE));
 	g_node_running = 0;
@@ -345,8 +348,8 @@ short ntxWaitForIoService(int hLoc, uint32_t dwFlags, uint32_t dwMilliseconds)
 	struct timespec deadline = deadline_of(dwMilliseconds);
 	(void)dwFlags;
 	LOCK();
-	if (!is_location(hLoc))
-		UNLOCK_RETURN(fail("ntxWaitForIoService", E_LOCATION));
+	if (!located("ntxWaitForIoService", hLoc))
+		UNLOCK_RETURN(g_last_error);
 	while (!g_node_running) {
 		if (!wait_changed(&deadline, dwMilliseconds))
 			UNLOCK_RETURN(fail("ntxWaitForIoService", E_TIME));
@@ -421,10 +424,8 @@ int ntxCreateRtMailbox(int hLoc, uint32_t dwFlags)
 {
 	(void)dwFlags;
 	LOCK();
-	if (!is_location(hLoc)) {
-		fail("ntxCreateRtMailbox", E_LOCATION);
+	if (!located("ntxCreateRtMailbox", hLoc))
 		UNLOCK_RETURN(-1);
-	}
 	UNLOCK_RETURN(create("ntxCreateRtMailbox", NTX_TYPE_MAILBOX, BLOCK_SIZE));
 }
 
@@ -483,10 +484,8 @@ int ntxCreateRtSemaphore(int hLoc, uint32_t InitialCount, uint32_t MaximumCount,
 	int h;
 	(void)Flags;
 	LOCK();
-	if (!is_location(hLoc)) {
-		fail("ntxCreateRtSemaphore", E_LOCATION);
+	if (!located("ntxCreateRtSemaphore", hLoc))
 		UNLOCK_RETURN(-1);
-	}
 	if (MaximumCount == 0 || InitialCount > MaximumCount) {
 		fail("ntxCreateRtSemaphore", E_PARAM);
 		UNLOCK_RETURN(-1);
@@ -552,10 +551,8 @@ int ntxCreateRtQueue(int location, uint32_t QueueSize, uint32_t MsgThreshold, ui
 	(void)MsgThreshold;
 	(void)flags;
 	LOCK();
-	if (!is_location(location)) {
-		fail("ntxCreateRtQueue", E_LOCATION);
+	if (!located("ntxCreateRtQueue", location))
 		UNLOCK_RETURN(-1);
-	}
 	if (QueueSize == 0) {
 		fail("ntxCreateRtQueue", E_PARAM);
 		UNLOCK_RETURN(-1);
@@ -647,10 +644,8 @@ static int lookup(const char *function, name_t *table, int owner, const char *na
 int ntxLookupRtQueueHandle(int hLoc, const char *QueueName, uint32_t dwMilliseconds)
 {
 	LOCK();
-	if (!is_location(hLoc)) {
-		fail("ntxLookupRtQueueHandle", E_LOCATION);
+	if (!located("ntxLookupRtQueueHandle", hLoc))
 		UNLOCK_RETURN(-1);
-	}
 	UNLOCK_RETURN(lookup("ntxLookupRtQueueHandle", g_queue_catalog, LOCATION, QueueName, dwMilliseconds));
 }
 
@@ -685,10 +680,8 @@ int ntxLookupNtxhandle(int hProcess, const char *name, uint32_t dwMilliseconds)
 int ntxGetRootRtProcess(int hLoc)
 {
 	LOCK();
-	if (!is_location(hLoc)) {
-		fail("ntxGetRootRtProcess", E_LOCATION);
+	if (!located("ntxGetRootRtProcess", hLoc))
 		UNLOCK_RETURN(-1);
-	}
 	UNLOCK_RETURN(root_process());
 }
 
@@ -699,10 +692,8 @@ int ntxCreateRtProcess(int hLoc, const char *szName, const char *pszArgs, int pR
 	(void)pRtAttribs;
 	(void)dwFlags;
 	LOCK();
-	if (!is_location(hLoc)) {
-		fail("ntxCreateRtProcess", E_LOCATION);
+	if (!located("ntxCreateRtProcess", hLoc))
 		UNLOCK_RETURN(-1);
-	}
 	if (!szName || !*szName) {
 		fail("ntxCreateRtProcess", E_PARAM);
 		UNLOCK_RETURN(-1);
@@ -764,8 +755,8 @@ short ntxUnregisterSponsor(const char *name)
 short ntxRegisterDependencyEx(const char *szSponsor, uint32_t dwMilliseconds, int hLoc)
 {
 	LOCK();
-	if (!is_location(hLoc))
-		UNLOCK_RETURN(fail("ntxRegisterDependencyEx", E_LOCATION));
+	if (!located("ntxRegisterDependencyEx", hLoc))
+		UNLOCK_RETURN(g_last_error);
 	if (check_name("ntxRegisterDependency", szSponsor) != E_OK)
 		UNLOCK_RETURN(g_last_error);
 	if (lookup("ntxRegisterDependency", g_sponsors, LOCATION, szSponsor, dwMilliseconds) == -1)
@@ -781,8 +772,8 @@ short ntxRegisterDependency(const char *szSponsor, uint32_t dwMilliseconds)
 short ntxUnregisterDependencyEx(const char *szSponsor, int hLoc)
 {
 	LOCK();
-	if (!is_location(hLoc))
-		UNLOCK_RETURN(fail("ntxUnregisterDependencyEx", E_LOCATION));
+	if (!located("ntxUnregisterDependencyEx", hLoc))
+		UNLOCK_RETURN(g_last_error);
 	if (check_name("ntxUnregisterDependency", szSponsor) != E_OK)
 		UNLOCK_RETURN(g_last_error);
 	UNLOCK_RETURN(remove_name("ntxUnregisterDependency", g_dependencies, LOCATION, -1, szSponsor));
@@ -797,10 +788,8 @@ short ntxUnregisterDependency(const char *szSponsor)
 int ntxFindSponsor(int hLoc, const char *szSponsor, uint32_t flags)
 {
 	LOCK();
-	if (!is_location(hLoc)) {
-		fail("ntxFindSponsor", E_LOCATION);
+	if (!located("ntxFindSponsor", hLoc))
 		UNLOCK_RETURN(-1);
-	}
 	if (check_name("ntxFindSponsor", szSponsor) != E_OK)
 		UNLOCK_RETURN(-1);
 	if (flags == NTX_CONTINUE_SEARCH || !find_name(g_sponsors, LOCATION, szSponsor)) {
