@@ -42,6 +42,13 @@ public class EgSDBTests
 	{
 		clEdge.StartEgSDB();
 		Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Status"), (byte)1) && Equals(clEdge.Tag(Pfx + "FileCount"), 1)));
+		WaitRun(clEdge, Equals(clEdge.Tag(Pfx + "AutoRun"), true));
+	}
+
+	// Run set and the service's mailbox empty: the server has taken Start's 202 or Reset's 203
+	private static void WaitRun(EdgeHome clEdge, bool boRun)
+	{
+		Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Run"), boRun) && clEdge.Messages("EgSDB").Length == 0));
 	}
 
 	private static void Feed(EdgeHome clEdge, int inFirst, int inCount)
@@ -71,7 +78,7 @@ public class EgSDBTests
 			System.Diagnostics.Process clProcess = clEdge.StartEgSDB();
 			Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Status"), (byte)1) && Equals(clEdge.Tag(Pfx + "AddPointer"), 32u)));
 			// AutoRun: the service sends itself Start
-			Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Run"), true)));
+			WaitRun(clEdge, true);
 			Assert.Equal(0x20000000L, clEdge.Tag(Pfx + "FragmentSize"));
 			Assert.Equal(0x100000000L, clEdge.Tag(Pfx + "CapacitySize"));
 			Assert.Equal(0, clEdge.Tag(Pfx + "MeasureCount"));
@@ -107,7 +114,7 @@ public class EgSDBTests
 	}
 
 	[Fact]
-	public void ControlMessagesStartResetAndStopAndEachCountsLiveUp()
+	public void StartAndResetStartAndStopCollectingStopEndsAndEachCountsLiveUp()
 	{
 		using (EdgeHome clEdge = new EdgeHome())
 		{
@@ -117,17 +124,28 @@ public class EgSDBTests
 			Thread.Sleep(300);
 			Assert.Equal(false, clEdge.Tag(Pfx + "Run"));
 			uint dwLive = (uint)clEdge.Tag(Pfx + "Live");
+			// Blocks fed while collecting is stopped are taken and not recorded
+			Feed(clEdge, 1, 1);
+			Assert.True(EdgeHome.WaitFor(() => clEdge.Messages(Collector).Length == 0));
 
-			// Start and Reset each send the collector a message of their own, which counts too
 			clEdge.Post("EgSDB", 102);
-			Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Run"), true) && Equals(clEdge.Tag(Pfx + "Live"), dwLive + 2)));
+			WaitRun(clEdge, true);
+			Assert.Equal(dwLive + 1, clEdge.Tag(Pfx + "Live"));
+			Feed(clEdge, 2, 1);
+			WaitAddPointer(clEdge, LayoutEnd + RecordSize);
+			dwLive = (uint)clEdge.Tag(Pfx + "Live");
 			clEdge.Post("EgSDB", 103);
-			Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Run"), false) && Equals(clEdge.Tag(Pfx + "Live"), dwLive + 4)));
+			WaitRun(clEdge, false);
+			Assert.Equal(dwLive + 1, clEdge.Tag(Pfx + "Live"));
+			Feed(clEdge, 3, 1);
+			Assert.True(EdgeHome.WaitFor(() => clEdge.Messages(Collector).Length == 0));
 			clEdge.Post("EgSDB", 104);
-			Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Live"), dwLive + 5)));
+			Assert.True(EdgeHome.WaitFor(() => Equals(clEdge.Tag(Pfx + "Live"), dwLive + 2)));
 
 			Stop(clEdge, clProcess);
 			Assert.Equal((byte)0, clEdge.Tag(Pfx + "Status"));
+			Assert.Equal(LayoutEnd + RecordSize, clEdge.Tag(Pfx + "AddPointer"));
+			Assert.Equal(Block(2), File.ReadAllBytes(clEdge.SdbFiles()[0]).Skip((int)LayoutEnd + 6).Take(24));
 		}
 	}
 

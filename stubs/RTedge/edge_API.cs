@@ -1,5 +1,6 @@
 // Stand-in for the edge server's API: only the members that the services call, each done on the
-// server's state in the folder named by EDGE_HOME (egapiWrap.EdgeStore).
+// server's state in the folder named by EDGE_HOME (egapiWrap.EdgeStore). Messages 202 and 203 in a
+// service's mailbox are its requests to start and to stop its collectors, taken by the server.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -64,6 +65,7 @@ namespace RTedge
 		private readonly EdgeStore m_clStore = new EdgeStore(Environment.GetEnvironmentVariable("EDGE_HOME"));
 		private EDGECONFIG m_stConfig;
 		private volatile bool m_boRunning;
+		private volatile bool m_boCollecting;
 		private List<string[]> m_lsDataset;
 		private int m_inDatasetPos;
 
@@ -107,6 +109,7 @@ namespace RTedge
 				}
 			}
 			m_stConfig = stConfig;
+			m_boCollecting = false;
 			m_boRunning = true;
 			new Thread(MessageLoop) { IsBackground = true }.Start();
 			return 0;
@@ -128,6 +131,11 @@ namespace RTedge
 				if (m_clStore.Receive(EGFW.ServiceMboxName, ref srSender, ref inMsgNo, ref byData, 0) != 0 || m_stConfig.mInstMessFunc == null)
 				{
 					Thread.Sleep(10);
+					continue;
+				}
+				if (inMsgNo == 202 || inMsgNo == 203)
+				{
+					m_boCollecting = inMsgNo == 202;
 					continue;
 				}
 				try
@@ -232,8 +240,20 @@ namespace RTedge
 			return m_clStore.Send(srMbox, srSender, inMsgNo, byData);
 		}
 
+		// While the service's collectors are stopped, the blocks posted to them are dropped and no
+		// message is waiting.
 		public int EgMailboxReceive(string srMbox, ref string srSender, ref int inMsgNo, ref byte[] byData, int inTimeoutMs)
 		{
+			if (!m_boCollecting && EGFW.clctRefList.Exists(c => c.Name == srMbox))
+			{
+				string srDropSender = "";
+				int inDropMsgNo = 0;
+				byte[] byDropData = null;
+				while (m_clStore.Receive(srMbox, ref srDropSender, ref inDropMsgNo, ref byDropData, 0) == 0)
+				{
+				}
+				return 1;
+			}
 			return m_clStore.Receive(srMbox, ref srSender, ref inMsgNo, ref byData, inTimeoutMs);
 		}
 	}
