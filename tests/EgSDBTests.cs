@@ -114,7 +114,7 @@ public class EgSDBTests
 	}
 
 	[Fact]
-	public void StartAndResetStartAndStopCollectingStopEndsAndEachCountsLiveUp()
+	public void ControlMessagesStartResetAndStopAndEachCountsLiveUp()
 	{
 		using (EdgeHome clEdge = new EdgeHome())
 		{
