@@ -240,10 +240,14 @@ namespace EgSDB
 							}
 							if (boLoop == true)
 							{
-								// A match still counts as new when its layout is not configured in
-								// the current file, so it is written again below; a configured
-								// match replies 1 with no write.
-								boLoop = item.Configure;
+								// A match whose layout is not configured in the current file is
+								// written into it again under its own number, not registered a
+								// second time; a configured match replies 1 with no write.
+								if (item.Configure == false)
+								{
+									AddRecordFormat(item, false);
+									item.Configure = true;
+								}
 								tmpRecFormat.Number = item.Number;
 								dwParam = 1;
 								break;

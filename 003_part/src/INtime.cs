@@ -1375,9 +1375,11 @@ public partial class INtime
         sbyte* updateVer = GetUnmanagedStringBuffer(64);
 
         int status = NtxNative.ntxGetINtimeVersion(productVer, 64u, updateVer, 64u);
-        // On failure this throws before the two buffers below are freed.
+        // On failure both buffers are freed before it throws.
         if (status != 0)
         {
+            FreeUnmanagedString(productVer);
+            FreeUnmanagedString(updateVer);
             short rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
         }

@@ -98,9 +98,10 @@ namespace HmiApp
                 chkDispBtn.BackColor = colBtnOff;
                 chkDispBtn.FlatAppearance.CheckedBackColor = colBtnOn;
             }
-            catch
+            catch (Exception ex)
             {
-                // nop
+                // The screen keeps its defaults; the failure is reported like the service's own.
+                EgTEMP.LOG("MainForm : " + ex.Message);
             }
         }
         /// <summary>
