@@ -148,7 +148,7 @@ namespace EgSDB
 						StopCollector();
 					}
 					break;
-				case 20000: // Create Format of SDB Play
+				case (int)SDBMsgNo.CreateFormat: // Create Format of SDB Play
 					int dwParam;
 					string srTagResponse = "";
 					string srTagFormatNumber = "";
@@ -274,7 +274,7 @@ namespace EgSDB
 					m_EgApi.EgTagWrite(srTagResponse, dwParam);
 					m_EgApi.EgTagWrite(srTagFormatNumber, tmpRecFormat.Number);
 					break;
-				case 20001: // Add Record
+				case (int)SDBMsgNo.InsertBinary: // Add Record
 					m_EgApi.EgTagRead(m_clTagName.MeasureCount, ref obValue, false);
 					m_clTagVal.m_inMeasureCount = (Int32)obValue;
 					m_EgApi.EgTagRead(m_clTagName.TotalRecTime, ref obValue, false);
@@ -344,13 +344,13 @@ namespace EgSDB
 			m_SDBMmf = MemoryMappedFile.CreateFromFile(srFilePath, FileMode.OpenOrCreate, Path.GetFileName(srFilePath), FragmentSize);
 			if (m_SDBMmf == null)
 			{
-				return -1;
+				return (int)SDBErr.OpenFile;
 			}
 			m_SDBView = m_SDBMmf.CreateViewStream();
 			if (m_SDBView == null)
 			{
 				DisposeMmf();
-				return -1;
+				return (int)SDBErr.OpenFile;
 			}
 			return 0;
 		}
@@ -438,7 +438,7 @@ namespace EgSDB
 			else
 			{
 				edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-				return -2;
+				return (int)SDBErr.IndicatorNotConfig;
 			}
 			srDesc = "TagRead " + m_clIndName.Error;
 			inRet = m_EgApi.EgTagRead(m_clIndName.Error, ref value, false);
@@ -449,7 +449,7 @@ namespace EgSDB
 			else
 			{
 				edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-				return -2;
+				return (int)SDBErr.IndicatorNotConfig;
 			}
 			srDesc = "TagRead " + m_clIndName.Run;
 			inRet = m_EgApi.EgTagRead(m_clIndName.Run, ref value, false);
@@ -460,7 +460,7 @@ namespace EgSDB
 			else
 			{
 				edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-				return -2;
+				return (int)SDBErr.IndicatorNotConfig;
 			}
 			srDesc = "TagRead " + m_clIndName.Live;
 			inRet = m_EgApi.EgTagRead(m_clIndName.Live, ref value, false);
@@ -471,7 +471,7 @@ namespace EgSDB
 			else
 			{
 				edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-				return -2;
+				return (int)SDBErr.IndicatorNotConfig;
 			}
 			return inRet;
 		}
@@ -494,7 +494,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 				inRet = m_EgApi.EgTagWrite(m_clTagName.LastErr, m_clTagVal.m_inLastErr);
 
@@ -509,7 +509,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 
 				// X FormatNumber
@@ -523,7 +523,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 
 				// X AddPointer
@@ -537,7 +537,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 
 				// X FileCount
@@ -551,7 +551,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 
 				// X CapacityFreeSize
@@ -565,7 +565,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 
 				// X MeasureCount
@@ -579,7 +579,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 
 				// X TotalRecTime
@@ -593,7 +593,7 @@ namespace EgSDB
 				if (inRet != (int)RTedge.EgFwCode.EG_EOK)
 				{
 					edge_FW._C_EgFW_PrintLog(ServiceRealName, edge_FW.EG_LOG_ERR, "Failed: " + srDesc + " 0x" + inRet.ToString("X8"));
-					return -3;
+					return (int)SDBErr.TagCreate;
 				}
 			}
 			catch (Exception err)
@@ -646,7 +646,7 @@ namespace EgSDB
 					);
 				// Default fragment size is 0x20000000 bytes, 512 MiB, used when the tag cannot be
 				// read.
-				FragmentSize = 0x20000000;
+				FragmentSize = SDBCONST.FRAGMENT_SIZE;
 				m_EgApi.EgTagWrite(m_clTagName.FragmentSize, FragmentSize);
 			}
 			// データ格納容量 tCapacitySize
@@ -667,7 +667,7 @@ namespace EgSDB
 					"EgSDB CapacitySize"
 					);
 				// Default total capacity is 0x100000000 bytes, 4 GiB, eight default fragments.
-				CapacitySize = 0x100000000;
+				CapacitySize = SDBCONST.CAPACITY_SIZE;
 				m_EgApi.EgTagWrite(m_clTagName.CapacitySize, CapacitySize);
 			}
 			// 置き場所 tStorePath
@@ -816,16 +816,16 @@ namespace EgSDB
 		}
 		public int WriteHeader()
 		{
-			byte[] bdataOut = new byte[32];
+			byte[] bdataOut = new byte[SDBCONST.FILEHEADER_SIZE];
 			// Init resets the header before it is written, and the header size is then added to
 			// AddPointer so data starts right after it.
 			m_SDBList[m_SDBList.Count - 1].m_stFileHeader.Init();
-			IntPtr ptr = Marshal.AllocHGlobal(32);
+			IntPtr ptr = Marshal.AllocHGlobal(SDBCONST.FILEHEADER_SIZE);
 			Marshal.StructureToPtr(m_SDBList[m_SDBList.Count - 1].m_stFileHeader, ptr, false);
-			Marshal.Copy(ptr, bdataOut, 0, 32);
+			Marshal.Copy(ptr, bdataOut, 0, SDBCONST.FILEHEADER_SIZE);
 			m_SDBView.Position = 0;
 			// The header is 32 bytes, matching the buffer copied from the marshalled structure.
-			m_SDBView.WriteAsync(bdataOut, 0, 32);
+			m_SDBView.WriteAsync(bdataOut, 0, SDBCONST.FILEHEADER_SIZE);
 			Marshal.FreeHGlobal(ptr);
 			AddHeaderPointer(m_SDBList[m_SDBList.Count - 1].m_stFileHeader.HeadSize);
 			return 0;
@@ -946,12 +946,12 @@ namespace EgSDB
 
 			// The header is read back from the file, so an existing file resumes at its stored
 			// AddPointer and format number.
-			byte[] bdata = new byte[32];
-			IntPtr ptr = Marshal.AllocHGlobal(32);
+			byte[] bdata = new byte[SDBCONST.FILEHEADER_SIZE];
+			IntPtr ptr = Marshal.AllocHGlobal(SDBCONST.FILEHEADER_SIZE);
 			Marshal.StructureToPtr(m_SDBList[inReturn].m_stFileHeader, ptr, false);
 			m_SDBView.Position = 0;
-			m_SDBView.Read(bdata, 0, 32);
-			Marshal.Copy(bdata, 0, ptr, 32);
+			m_SDBView.Read(bdata, 0, SDBCONST.FILEHEADER_SIZE);
+			Marshal.Copy(bdata, 0, ptr, SDBCONST.FILEHEADER_SIZE);
 			m_SDBList[inReturn].m_stFileHeader = (FileHeader)Marshal.PtrToStructure(ptr, m_SDBList[inReturn].m_stFileHeader.GetType());
 			Marshal.FreeHGlobal(ptr);
 			GetCapacityFreeSize();
@@ -1190,7 +1190,7 @@ namespace EgSDB
 			UInt16 tmpOfs = 0;
 			// Header
 			// 明細番号
-			Array.Copy(BitConverter.GetBytes((UInt32)20000), 0, byData, tmpOfs, 4);
+			Array.Copy(BitConverter.GetBytes((UInt32)SDBMsgNo.CreateFormat), 0, byData, tmpOfs, 4);
 			tmpOfs += 4;
 			//サイズ
 			Array.Copy(BitConverter.GetBytes(wLength), 0, byData, tmpOfs, 2);
@@ -1219,7 +1219,7 @@ namespace EgSDB
 				Array.Copy(Encoding.GetEncoding("Shift_JIS").GetBytes(m_lsTagName[inLoop]), 0, byData, tmpOfs, m_lsTagName[inLoop].Length);
 				tmpOfs += (byte)m_lsTagName[inLoop].Length;
 			}
-			inRet = m_EgApi.EgMailboxSend(m_EgApi.EGFW.ServiceMboxName, m_EgApi.EGFW.ServiceMboxName, 20000, byData);
+			inRet = m_EgApi.EgMailboxSend(m_EgApi.EGFW.ServiceMboxName, m_EgApi.EGFW.ServiceMboxName, (int)SDBMsgNo.CreateFormat, byData);
 			if (inRet != 0)
 			{
 				return -4;
@@ -1269,7 +1269,7 @@ namespace EgSDB
 			//-------------------------------------------------//
 			// Header
 			// 明細番号
-			Array.Copy(BitConverter.GetBytes((UInt32)20001), 0, byOut, woOutOfs, 4);
+			Array.Copy(BitConverter.GetBytes((UInt32)SDBMsgNo.InsertBinary), 0, byOut, woOutOfs, 4);
 			woOutOfs += 4;
 			//サイズ
 			Array.Copy(BitConverter.GetBytes((UInt16)(wLength - 4)), 0, byOut, woOutOfs, 2);
@@ -1288,7 +1288,7 @@ namespace EgSDB
 				Array.Copy(byWork, 0, byOut, woOutOfs, m_lsTagSize[inLoop]);
 				woOutOfs += m_lsTagSize[inLoop];
 			}
-			return m_EgApi.EgMailboxSend(m_EgApi.EGFW.ServiceMboxName, m_EgApi.EGFW.ServiceMboxName, 20001, byOut);
+			return m_EgApi.EgMailboxSend(m_EgApi.EGFW.ServiceMboxName, m_EgApi.EGFW.ServiceMboxName, (int)SDBMsgNo.InsertBinary, byOut);
 		}
 		// 動作開始
 		private void StartCollector()
