@@ -165,7 +165,7 @@ namespace EgSDB
 					// The first length byte counts the response and format-number name fields as
 					// tags, so the record layout gets that count minus 2; a count below 2 is
 					// rejected above.
-					tmpRecFormat.Init((byte)((byte)paramArray[woArrayOfs] - 2));
+					tmpRecFormat.Init((byte)(paramArray[woArrayOfs] - 2));
 					// The layout starts with the current file's format number; if an identical
 					// registered layout is found below, its own number replaces this one.
 					tmpRecFormat.Number = m_SDBList[m_SDBList.Count - 1].FileHeader.FormatNumber;
@@ -299,7 +299,7 @@ namespace EgSDB
 						// The size at offset 4 is used as the length from offset 4, so the stored
 						// record keeps its own size field and the format number that AddRecord
 						// reads at offset 6.
-						woSize = (UInt16)BitConverter.ToUInt16(paramArray, woArrayOfs);
+						woSize = BitConverter.ToUInt16(paramArray, woArrayOfs);
 						if (woSize == 0)
 						{
 							boLoop = false;
@@ -320,9 +320,9 @@ namespace EgSDB
 					{
 						Sw.Stop();
 						m_clTagVal.m_doTotalRecTime += Sw.Elapsed.TotalMilliseconds;
-						m_EgApi.EgTagWrite(m_clTagName.TotalRecTime, (double)m_clTagVal.m_doTotalRecTime);
+						m_EgApi.EgTagWrite(m_clTagName.TotalRecTime, m_clTagVal.m_doTotalRecTime);
 						m_clTagVal.m_inMeasureCount--;
-						m_EgApi.EgTagWrite(m_clTagName.MeasureCount, (Int32)m_clTagVal.m_inMeasureCount);
+						m_EgApi.EgTagWrite(m_clTagName.MeasureCount, m_clTagVal.m_inMeasureCount);
 					}
 					break;
 				case 104: // Service Number
@@ -382,7 +382,7 @@ namespace EgSDB
 				EgCofigure.mInstMessFunc = new RTedge.edge_API.InstanceMessageHandler(MsgHandler);
 				if ((inRet = m_EgApi.EgInit(EgCofigure)) != 0)
 				{
-					m_clTagVal.m_inLastErr = (int)inRet;
+					m_clTagVal.m_inLastErr = inRet;
 					return inRet;
 				}
 				if (m_EgApi.EGFW.ServiceRealName != null && m_EgApi.EGFW.ServiceRealName.Length > 0)
@@ -396,21 +396,21 @@ namespace EgSDB
 			inRet = fnReadIndVal();
 			if (inRet != 0)
 			{
-				m_clTagVal.m_inLastErr = (int)inRet;
+				m_clTagVal.m_inLastErr = inRet;
 				return inRet;
 			}
 			// 作成タグの生成
 			inRet = fnCreateTagVal();
 			if (inRet != 0)
 			{
-				m_clTagVal.m_inLastErr = (int)inRet;
+				m_clTagVal.m_inLastErr = inRet;
 				return inRet;
 			}
 			// 保存タグの読み込み
 			inRet = fnReadTagVal();
 			if (inRet != 0)
 			{
-				m_clTagVal.m_inLastErr = (int)inRet;
+				m_clTagVal.m_inLastErr = inRet;
 				return inRet;
 			}
 
@@ -800,7 +800,7 @@ namespace EgSDB
 			m_SDBList[m_SDBList.Count - 1].m_stFileHeader.HeadSize += bySize;
 			m_SDBView.Position = FileHeader.PosHeadSize;
 			m_SDBView.WriteAsync(
-				BitConverter.GetBytes((UInt16)m_SDBList[m_SDBList.Count - 1].m_stFileHeader.HeadSize),
+				BitConverter.GetBytes(m_SDBList[m_SDBList.Count - 1].m_stFileHeader.HeadSize),
 				0,
 				Marshal.SizeOf(m_SDBList[m_SDBList.Count - 1].m_stFileHeader.HeadSize));
 		}
@@ -810,7 +810,7 @@ namespace EgSDB
 			m_EgApi.EgTagWrite(m_clTagName.AddPointer, m_SDBList[m_SDBList.Count - 1].m_stFileHeader.AddPointer);
 			m_SDBView.Position = FileHeader.PosAddPointer;
 			m_SDBView.WriteAsync(
-				BitConverter.GetBytes((UInt32)m_SDBList[m_SDBList.Count - 1].m_stFileHeader.AddPointer),
+				BitConverter.GetBytes(m_SDBList[m_SDBList.Count - 1].m_stFileHeader.AddPointer),
 				0,
 				Marshal.SizeOf(m_SDBList[m_SDBList.Count - 1].m_stFileHeader.AddPointer));
 		}
@@ -870,7 +870,7 @@ namespace EgSDB
 			for (int inCountTag = 0;inCountTag < clRecordFormat.TagCount;inCountTag++)
 			{
 				m_SDBView.Position = m_SDBList[m_SDBList.Count - 1].FileHeader.AddPointer;
-				m_SDBView.WriteAsync(clRecordFormat.Tags[inCountTag].Name.GetBytes(), 0, (int)clRecordFormat.Tags[inCountTag].Name.GetLength());
+				m_SDBView.WriteAsync(clRecordFormat.Tags[inCountTag].Name.GetBytes(), 0, clRecordFormat.Tags[inCountTag].Name.GetLength());
 				AddHeaderPointer(clRecordFormat.Tags[inCountTag].Name.GetLength());
 				m_SDBView.Position = m_SDBList[m_SDBList.Count - 1].FileHeader.AddPointer;
 				m_SDBView.WriteAsync(BitConverter.GetBytes((Int16)clRecordFormat.Tags[inCountTag].Type), 0, Marshal.SizeOf(clRecordFormat.Tags[inCountTag].Type));
@@ -1063,7 +1063,7 @@ namespace EgSDB
 							int outMsgNo = 0;
 							// A timeout of 0 drains whatever is queued; any non-OK result ends the
 							// batch and the loop sleeps 100 ms.
-							inRet = m_EgApi.EgMailboxReceive(((EgHgObject)m_EgApi.EGFW.clctRefList[0]).Name, ref srSenderName, ref outMsgNo, ref byData, wTimeout);
+							inRet = m_EgApi.EgMailboxReceive(m_EgApi.EGFW.clctRefList[0].Name, ref srSenderName, ref outMsgNo, ref byData, wTimeout);
 							if (inRet != (int)EgFwCode.EG_EOK)
 							{
 								break;
