@@ -376,11 +376,10 @@ namespace EgSDB
 			int inRet;
 			//Initialize EGSFW
 			{
-				edge_API.EDGECONFIG EgCofigure = new edge_API.EDGECONFIG();
 				// Default Value Settin
-				EgCofigure = m_EgApi.EDGE_CONFIG_DEFAULT;
-				EgCofigure.mInstMessFunc = new RTedge.edge_API.InstanceMessageHandler(MsgHandler);
-				if ((inRet = m_EgApi.EgInit(EgCofigure)) != 0)
+				edge_API.EDGECONFIG EgConfigure = m_EgApi.EDGE_CONFIG_DEFAULT;
+				EgConfigure.mInstMessFunc = new RTedge.edge_API.InstanceMessageHandler(MsgHandler);
+				if ((inRet = m_EgApi.EgInit(EgConfigure)) != 0)
 				{
 					m_clTagVal.m_inLastErr = inRet;
 					return inRet;

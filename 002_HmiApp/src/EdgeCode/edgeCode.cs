@@ -307,10 +307,7 @@ namespace EdgeCode
                 LOG("[LOG] Start HmiApp Service");
 
                 // エッジサーバとの接続設定
-                edge_API.EDGECONFIG edgeConfig = new edge_API.EDGECONFIG();
-                // Replaces the freshly built config with the library default before the handler is
-                // attached.
-                edgeConfig = EGAPI.EDGE_CONFIG_DEFAULT;
+                edge_API.EDGECONFIG edgeConfig = EGAPI.EDGE_CONFIG_DEFAULT;
 
                 // 受信メッセージ格納関数を指定
                 edgeConfig.mInstMessFunc = MsgHandler;
