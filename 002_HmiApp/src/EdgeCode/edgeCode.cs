@@ -181,7 +181,7 @@ namespace EdgeCode
                 Live = 0;
                 StartTime = 0;
                 // 100 ms until GetProperty reads the server value.
-                Cycle = 100;
+                Cycle = EDGECONST.DEFAULT_CYCLE;
             }
         }
 

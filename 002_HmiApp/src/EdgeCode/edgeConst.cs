@@ -38,8 +38,8 @@ namespace EdgeCode
 
         public const string PROP_MYSERV_CYCLE = "SERVICE.HmiApp.Cycle";
         /// <summary>
-        /// Must match MYSTATE's starting Cycle of 100 so the timer period is the same whether or
-        /// not the read succeeds.
+        /// MYSTATE's starting Cycle, and the Cycle taken when the read fails, so the timer period is
+        /// the same whether or not the read succeeds.
         /// </summary>
         public const int DEFAULT_CYCLE = 100;
     }
