@@ -995,11 +995,11 @@ public partial class INtime
     {
         // The uint result is cast to short, so only a value whose low 16 bits are all ones counts
         // as failure, and large counts wrap.
-        short Register = (short)NtxNative.ntxWaitForRtSemaphore(hSemaphore, (ushort)wUnits, (uint)dwMilliseconds);
-        if (-1 == Register)
+        short remaining = (short)NtxNative.ntxWaitForRtSemaphore(hSemaphore, (ushort)wUnits, (uint)dwMilliseconds);
+        if (-1 == remaining)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
-        return Register;
+        return remaining;
     }
 
     //[Write]
@@ -1224,16 +1224,15 @@ public partial class INtime
     public static unsafe bool
     ntxFlushRtQueue(int hQueue)
     {
-        // isDeleted here holds the flush result.
-        bool isDeleted = NtxNative.ntxFlushRtQueue(hQueue);
+        bool isFlushed = NtxNative.ntxFlushRtQueue(hQueue);
 
-        if (!isDeleted)
+        if (!isFlushed)
         {
             short rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
         }
 
-        return isDeleted;
+        return isFlushed;
     }
 
     /// <summary>
