@@ -604,7 +604,7 @@ public partial class INtime
     private static uint
     BytesToDword(byte a, byte b, byte c, byte d)
     {
-        return ((((((uint)d * (uint)256) + (uint)c) * (uint)256) + (uint)b) * (uint)256) + (uint)a;
+        return ((((((uint)d * 256) + c) * 256) + b) * 256) + a;
     }
 
     /// <summary>
@@ -1054,8 +1054,7 @@ public partial class INtime
     {
         // On failure the thrown code comes from ntxGetLastRtError, not from the returned status.
         // Success always returns 0.
-        short ntxstatus = 0;
-        if ((ntxstatus = NtxNative.ntxStartLocalRtNode(hLoc)) != 0)
+        if (NtxNative.ntxStartLocalRtNode(hLoc) != 0)
         {
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         }
@@ -1069,8 +1068,7 @@ public partial class INtime
     /// </summary>
     public static short ntxStopLocalRtNode(int hLoc)
     {
-        short ntxstatus = 0;
-        if ((ntxstatus = NtxNative.ntxStopLocalRtNode(hLoc)) != 0)
+        if (NtxNative.ntxStopLocalRtNode(hLoc) != 0)
         {
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         }
@@ -1099,10 +1097,9 @@ public partial class INtime
     /// </summary>
     public static short ntxWaitForIoService(int hLoc, uint dwFlags, uint dwMilliseconds)
     {
-        short ntxstatus = 0;
         // The non-zero return only triggers the error path; the reported code is the thread's last
         // RT error.
-        if ((ntxstatus = NtxNative.ntxWaitForIoService(hLoc, dwFlags, dwMilliseconds)) != 0)
+        if (NtxNative.ntxWaitForIoService(hLoc, dwFlags, dwMilliseconds) != 0)
         {
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         }
