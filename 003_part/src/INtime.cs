@@ -643,7 +643,7 @@ public partial class INtime
     {
         // The int flags are passed as uint, so the bit pattern is unchanged.
         int hMbx = NtxNative.ntxCreateRtMailbox(hLoc, (uint)flags);
-        if (-1 == hMbx)
+        if (NTX_BAD_NTXHANDLE == hMbx)
             throw new INtimeException( NtxNative.ntxGetLastRtError() );
 
         return hMbx;
@@ -668,7 +668,7 @@ public partial class INtime
         FreeUnmanagedString(szName);
         FreeUnmanagedString(szArgs);
 
-        if (-1 == hObject)
+        if (NTX_BAD_NTXHANDLE == hObject)
             throw new INtimeException( NtxNative.ntxGetLastRtError() );
 
         return hObject;
@@ -687,7 +687,7 @@ public partial class INtime
                                 (uint)dwMaxCount,
                                 (uint)dwFlags );
 
-        if (-1 == hSemaphore)
+        if (NTX_BAD_NTXHANDLE == hSemaphore)
             throw new INtimeException( NtxNative.ntxGetLastRtError() );
 
         return hSemaphore;
@@ -715,10 +715,10 @@ public partial class INtime
     //[Get First Location]
     public static int ntxGetFirstLocation()
     {
-        // -1 is the native failure sentinel; the reason comes from ntxGetLastRtError.
+        // NTX_BAD_NTXHANDLE is the failure sentinel; the reason comes from ntxGetLastRtError.
         int location = NtxNative.ntxGetFirstLocation();
 
-        if (-1 == location)
+        if (NTX_BAD_NTXHANDLE == location)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return location;
@@ -733,7 +733,7 @@ public partial class INtime
         liLocation = NtxNative.ntxGetLocationByName(szName);
         FreeUnmanagedString(szName);
 
-        if (-1 == liLocation)
+        if (NTX_BAD_NTXHANDLE == liLocation)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return liLocation;
@@ -759,7 +759,7 @@ public partial class INtime
     {
         int liLocation = NtxNative.ntxGetNextLocation(hLoc);
 
-        if (-1 == liLocation)
+        if (NTX_BAD_NTXHANDLE == liLocation)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return liLocation;
@@ -769,7 +769,7 @@ public partial class INtime
     public static int ntxGetRootRtProcess(int hLoc)
     {
         int hObj = NtxNative.ntxGetRootRtProcess(hLoc);
-        if (-1 == hObj)
+        if (NTX_BAD_NTXHANDLE == hObj)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return hObj;
@@ -794,7 +794,7 @@ public partial class INtime
         // size above int.MaxValue would also read as negative.
         int liSize = (int)NtxNative.ntxGetRtSize( hObject );
 
-        if ( -1 == liSize )
+        if ( NTX_ERROR == liSize )
             throw new INtimeException( NtxNative.ntxGetLastRtError() );
 
         return liSize;
@@ -816,7 +816,7 @@ public partial class INtime
         // ones is seen as failure.
         short liType = (short)NtxNative.ntxGetType(hObj);
 
-        if (-1 == liType)
+        if (NTX_ERROR == liType)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return liType;
@@ -829,7 +829,7 @@ public partial class INtime
         // IncomingObject is the expected type code, one of the NTX_TYPE_ values.
         int hIMPObj = NtxNative.ntxImportRthandle(IncomingObject, hObjectSource);
 
-        if (-1 == hIMPObj)
+        if (NTX_BAD_NTXHANDLE == hIMPObj)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return hIMPObj;
@@ -850,7 +850,7 @@ public partial class INtime
 
         FreeUnmanagedString(szName);
 
-        if (-1 == liLookup)
+        if (NTX_BAD_NTXHANDLE == liLookup)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         
         return liLookup;
@@ -891,7 +891,7 @@ public partial class INtime
         // The flags are fixed at 0, so the call only waits up to the timeout.
         int hObj = NtxNative.ntxReceiveRtHandle(hMailbox, (uint)dwMilliseconds, 0);
 
-        if (-1 == hObj)
+        if (NTX_BAD_NTXHANDLE == hObj)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return hObj;
@@ -996,7 +996,7 @@ public partial class INtime
         // The uint result is cast to short, so only a value whose low 16 bits are all ones counts
         // as failure, and large counts wrap.
         short remaining = (short)NtxNative.ntxWaitForRtSemaphore(hSemaphore, (ushort)wUnits, (uint)dwMilliseconds);
-        if (-1 == remaining)
+        if (NTX_ERROR == remaining)
             throw new INtimeException(NtxNative.ntxGetLastRtError());
 
         return remaining;
@@ -1117,7 +1117,7 @@ public partial class INtime
     {
         int queue = NtxNative.ntxCreateRtQueue(hLoc, queueSize, msgThreshold, flags);
 
-        if (-1 == queue)
+        if (NTX_BAD_NTXHANDLE == queue)
         {
             short rterr = NtxNative.ntxGetLastRtError();
             // The error name and description are fetched right after the failure, before another
@@ -1287,12 +1287,12 @@ public partial class INtime
 
         short rterr;
 
-        // -1 is the failure sentinel, as it is for other handles.
+        // NTX_BAD_NTXHANDLE is the failure sentinel, as it is for other handles.
         int queue = NtxNative.ntxLookupRtQueueHandle(hLoc, szQueueName, dwMilliseconds);
 
         FreeUnmanagedString(szQueueName);
 
-        if (queue == -1)
+        if (queue == NTX_BAD_NTXHANDLE)
         {
             rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
@@ -1399,7 +1399,7 @@ public partial class INtime
     {
         int location = NtxNative.ntxGetLocationOfRtObject(hObj);
 
-        if (location == -1)
+        if (location == NTX_BAD_NTXHANDLE)
         {
             short rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
@@ -1458,7 +1458,7 @@ public partial class INtime
 
         FreeUnmanagedString(szSponsor);
 
-        if (hFind == -1)
+        if (hFind == NTX_BAD_NTXHANDLE)
         {
             short rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
