@@ -1054,7 +1054,7 @@ public partial class INtime
     {
         // On failure the thrown code comes from ntxGetLastRtError, not from the returned status.
         // Success always returns 0.
-        if (NtxNative.ntxStartLocalRtNode(hLoc) != 0)
+        if (NtxNative.ntxStartLocalRtNode(hLoc) != E_OK)
         {
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         }
@@ -1068,7 +1068,7 @@ public partial class INtime
     /// </summary>
     public static short ntxStopLocalRtNode(int hLoc)
     {
-        if (NtxNative.ntxStopLocalRtNode(hLoc) != 0)
+        if (NtxNative.ntxStopLocalRtNode(hLoc) != E_OK)
         {
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         }
@@ -1099,7 +1099,7 @@ public partial class INtime
     {
         // The non-zero return only triggers the error path; the reported code is the thread's last
         // RT error.
-        if (NtxNative.ntxWaitForIoService(hLoc, dwFlags, dwMilliseconds) != 0)
+        if (NtxNative.ntxWaitForIoService(hLoc, dwFlags, dwMilliseconds) != E_OK)
         {
             throw new INtimeException(NtxNative.ntxGetLastRtError());
         }
@@ -1372,7 +1372,7 @@ public partial class INtime
 
         int status = NtxNative.ntxGetINtimeVersion(productVer, 64u, updateVer, 64u);
         // On failure both buffers are freed before it throws.
-        if (status != 0)
+        if (status != E_OK)
         {
             FreeUnmanagedString(productVer);
             FreeUnmanagedString(updateVer);
@@ -1421,7 +1421,7 @@ public partial class INtime
 
         FreeUnmanagedString(szSponsor);
 
-        if (liStatus != 0)
+        if (liStatus != E_OK)
         {
             short rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
@@ -1438,7 +1438,7 @@ public partial class INtime
 
         FreeUnmanagedString(szSponsor);
 
-        if (liStatus != 0)
+        if (liStatus != E_OK)
         {
             short rterr = NtxNative.ntxGetLastRtError();
             throw new INtimeException(rterr, ntxGetRtErrorName(rterr), GetManagedString(NtxNative.ntxGetLastRtErrorDescription()));
