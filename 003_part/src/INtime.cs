@@ -775,7 +775,7 @@ public partial class INtime
         return hObj;
     }
 
-    //[Get Status]
+    //[Get Error Name]
     public static unsafe String ntxGetRtErrorName(short Status)
     {
         // The returned pointer belongs to the native library and is copied, not freed.

@@ -79,7 +79,7 @@ public class NtxNative
     [DllImport("main_v4.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
     public static extern int ntxGetRootRtProcess(int hLoc);
 
-    //ntxAPI-Get Status
+    //ntxAPI-Get Error Name
     [DllImport("main_v4.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi)]
     public static extern unsafe sbyte* ntxGetRtErrorName(short Status);
 
